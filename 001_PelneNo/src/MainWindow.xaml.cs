@@ -39,6 +39,10 @@ namespace PelneNo
 			// Machines found in an earlier run are cleared at every start.
 			PelneNo.Properties.Settings.Default.FoundMachines = "";
 			PelneNo.Properties.Settings.Default.DefaultGateway = GetDefaultGateway();
+			ConfigClass.nIcon = new System.Windows.Forms.NotifyIcon();
+			ConfigClass.nIcon.Icon = System.Drawing.SystemIcons.Application;
+			ConfigClass.nIcon.Visible = true;
+			ConfigClass.nIcon.DoubleClick += nIcon_DoubleClick;
 		}
 		public static System.Collections.Specialized.StringCollection GetDefaultGateway()
 		{

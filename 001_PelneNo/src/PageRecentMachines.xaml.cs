@@ -61,6 +61,7 @@ namespace PelneNo
             // Machine. A row must be selected; with none, SelectedItem is null and this throws.
             Machine machine = JsonConvert.DeserializeObject<Machine>(gridRecentMachines.SelectedItem.ToString());
             string id = JsonConvert.SerializeObject(machine.ID);            
+            Properties.Settings.Default.MachineID = id;
             {
                     ModalWindow dialog = new ModalWindow
                     {

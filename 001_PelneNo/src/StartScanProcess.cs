@@ -153,6 +153,60 @@ namespace PelneNo
             Settings.Default.FoundMachines = JsonConvert.SerializeObject(FoundMachines);
         }
         /// <summary>
+        /// Builds ValidatedMachines from the entries with status 1, with empty location fields, for
+        /// the walk-through on Page_MachineDetails. False when there is none to add.
+        /// </summary>
+        public static bool ValidateMachines()
+        {
+            IList<ValidatedMachine> ValidatedMachines = new List<ValidatedMachine>();
+
+            if (Settings.Default.FoundMachines != "")
+            {
+                foreach (NewMachine machine in JsonConvert.DeserializeObject<IList<NewMachine>>(Settings.Default.FoundMachines))
+                {
+                    if (machine.Status == "1")
+                    {
+                        ValidatedMachines.Add(new ValidatedMachine
+                        {
+                            Status = machine.Status,
+                            ClientID = Settings.Default.ClientID,
+                            Manufacturer = machine.Manufacturer,
+                            ModelID = machine.ModelID,
+                            Model = machine.Model,
+                            Color = machine.Color,
+                            MAC_address = machine.MAC_address,
+                            IP_address = machine.IP_address,
+                            Address = "",
+                            Town = "",
+                            Country = "",
+                            Microlocation = "",
+                            CyanStatus = machine.CyanStatus,
+                            MagentaStatus = machine.MagentaStatus,
+                            YellowStatus = machine.YellowStatus,
+                            BlackStatus = machine.BlackStatus,
+                            PrintCopyColorStatus = machine.PrintCopyColorStatus,
+                            PrintCopyBwStatus = machine.PrintCopyBwStatus,
+                            ScanStatus = machine.ScanStatus,
+                            Community = machine.Community,
+                            Port = machine.Port,
+                            Skipped = false
+                        });
+                    }
+                }
+            }
+
+            if (ValidatedMachines.Count == 0)
+            {
+                return false;
+            }
+
+            Settings.Default.ValidatedMachines = JsonConvert.SerializeObject(ValidatedMachines);
+            Settings.Default.ValidatedMachinesCount = ValidatedMachines.Count;
+            Settings.Default.WalkerNumber = 0;
+            Settings.Default.LoadingPage = true;
+            return true;
+        }
+        /// <summary>
         /// Entries with Status "-2" go back to "0" with every counter zeroed. Identity and
         /// connection fields are kept so the next rescan can reach them.
         /// </summary>

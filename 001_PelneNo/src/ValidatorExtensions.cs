@@ -4,10 +4,6 @@ using System.Text.RegularExpressions;
 
 namespace PelneNo
 {
-    /// <summary>
-    /// IsValidEmailAddress has no "this" parameter, so it is a plain static method and must be
-    /// called as ValidatorExtensions.IsValidEmailAddress(text).
-    /// </summary>
     public static class ValidatorExtensions 
     {
         /// <summary>
@@ -16,7 +12,7 @@ namespace PelneNo
         /// <param name="email">Valid email.</param>
         /// <returns>The 'true' flag if email validation succeeds or 'false' in the opposite case</returns>
         /// <example>The email to validate should look like "username@company.com"</example>
-        public static bool IsValidEmailAddress(string email)
+        public static bool IsValidEmailAddress(this string email)
         {
             Regex regex = new Regex(@"^[\w-\.]+@([\w-]+\.)+[\w-]{2,4}$");
             // Regex.Match throws ArgumentNullException when email is null, so callers must pass a
