@@ -12,16 +12,23 @@ namespace PelneNo
 {
     /// <summary>
     /// Finds SNMP printers by pinging the gateway's /24 and probing each responder. Also rescans
-    /// the saved machines.
+    /// the saved machines. The sweep probes on several threads, so each keeps its own SNMP objects.
     /// </summary>
     static class ARP_scan
     {
+        [ThreadStatic]
         public static OctetString community_auth;
+        [ThreadStatic]
         public static AgentParameters parameters_ver1_auth, parameters_ver2_auth;
+        [ThreadStatic]
         public static IpAddress agent_auth;
+        [ThreadStatic]
         public static UdpTarget target_auth;
+        [ThreadStatic]
         public static Pdu pdu_auth;
+        [ThreadStatic]
         public static SnmpV1Packet result_ver1_auth;
+        [ThreadStatic]
         public static SnmpV2Packet result_ver2_auth;
 
         /// <summary>

@@ -2,6 +2,7 @@ using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Runtime.CompilerServices;
 using PelneNo.Properties;
 
 namespace PelneNo
@@ -46,6 +47,7 @@ namespace PelneNo
         /// Manufacturer, ModelID, Model, Color, MAC and IP at 0 to 6. counters holds cyan, magenta,
         /// yellow, black, colour print/copy, b/w print/copy and scan at 0 to 6.
         /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public static void SaveToFoundMachines(object[] describers, int[] counters, BackgroundWorker bw)
         {
             NewMachine newMachine = new NewMachine
