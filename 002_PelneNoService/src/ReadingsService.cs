@@ -31,7 +31,8 @@ namespace PelneNoService
             {
                 Cycle();
                 timer.Change(Properties.Settings.Default.ReadingsInterval * 60000, Timeout.Infinite);
-            }, null, 0, Timeout.Infinite);
+            }, null, Timeout.Infinite, Timeout.Infinite);
+            timer.Change(0, Timeout.Infinite);
         }
 
         protected override void OnStop()

@@ -7,33 +7,18 @@ namespace SnmpSharpNet
 {
     public abstract class AsnType { }
 
-    public class Integer32 : AsnType
+    // INTEGER, Counter32, Gauge32 and TimeTicks: ToString gives the decimal number.
+    public abstract class Number : AsnType
     {
-        private readonly int value;
-        internal Integer32(int value) { this.value = value; }
+        private readonly long value;
+        internal Number(long value) { this.value = value; }
         public override string ToString() { return value.ToString(); }
     }
 
-    public class Counter32 : AsnType
-    {
-        private readonly uint value;
-        internal Counter32(uint value) { this.value = value; }
-        public override string ToString() { return value.ToString(); }
-    }
-
-    public class Gauge32 : AsnType
-    {
-        private readonly uint value;
-        internal Gauge32(uint value) { this.value = value; }
-        public override string ToString() { return value.ToString(); }
-    }
-
-    public class TimeTicks : AsnType
-    {
-        private readonly uint value;
-        internal TimeTicks(uint value) { this.value = value; }
-        public override string ToString() { return value.ToString(); }
-    }
+    public class Integer32 : Number { internal Integer32(int value) : base(value) { } }
+    public class Counter32 : Number { internal Counter32(uint value) : base(value) { } }
+    public class Gauge32 : Number { internal Gauge32(uint value) : base(value) { } }
+    public class TimeTicks : Number { internal TimeTicks(uint value) : base(value) { } }
 
     public class OctetString : AsnType
     {

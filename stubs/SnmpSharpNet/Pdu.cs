@@ -49,8 +49,7 @@ namespace SnmpSharpNet
 
     public class Pdu
     {
-        public Pdu(PduType type) { Type = type; VbList = new VbCollection(); }
-        internal PduType Type;
+        public Pdu(PduType type) { VbList = new VbCollection(); }
         internal int ErrorIndex;
         public VbCollection VbList { get; private set; }
         public int ErrorStatus { get; internal set; }

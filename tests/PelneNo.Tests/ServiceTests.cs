@@ -20,7 +20,6 @@ public class ServiceTests
 
     public ServiceTests()
     {
-        Settings.Default.GetSettingsURL = "http://127.0.0.1:5080/settings";
         Settings.Default.SuccessMachines = "";
     }
 

@@ -30,15 +30,12 @@ namespace PelneNoService.Properties {
             }
         }
         
-        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute(@"http://127.0.0.1:5080/settings")]
         public string GetSettingsURL {
             get {
                 return ((string)(this["GetSettingsURL"]));
-            }
-            set {
-                this["GetSettingsURL"] = value;
             }
         }
         
