@@ -130,12 +130,15 @@ public class ClientTests
             new NewMachine { Status = "-2", Manufacturer = "Acme", IP_address = "127.0.0.5" },
             new NewMachine { Status = "0", Manufacturer = "Betamark", IP_address = "127.0.0.6" },
             new NewMachine { Status = "1", Manufacturer = "Acme", IP_address = "127.0.0.7" },
-            new NewMachine { Status = "3", Manufacturer = "Betamark", IP_address = "127.0.0.8" }
+            new NewMachine { Status = "3", Manufacturer = "Betamark", IP_address = "127.0.0.8" },
+            new NewMachine { Status = "-2", Manufacturer = "Acme", IP_address = "127.0.0.9", CyanStatus = 9 }
         });
 
+        // As Page_Main's rescan: ManualScan, then FinishManualScan.
         RunWorker((s, e) => ARP_scan.Start_Scan("manual", (BackgroundWorker)s));
+        RunWorker((s, e) => StartScanProcess.UpdateErrorFoundMachines((BackgroundWorker)s));
 
-        Assert.Equal(new[] { Colour, Mono, "1 Acme 0    127.0.0.7 0 0 0 0 0 0 0", "3 Betamark 0    127.0.0.8 0 0 0 0 0 0 0" }, Found().Select(Describe));
+        Assert.Equal(new[] { Colour, Mono, "1 Acme 0    127.0.0.7 0 0 0 0 0 0 0", "3 Betamark 0    127.0.0.8 0 0 0 0 0 0 0", "0 Acme 0    127.0.0.9 0 0 0 0 0 0 0" }, Found().Select(Describe));
     }
 
     [Fact]
@@ -185,6 +188,8 @@ public class ClientTests
     public void AddMachinesRegistersThoseNotSkipped()
     {
         SignIn("bob@example.com", "bob-pass");
+        Settings.Default.FoundMachines = "[{\"Status\":\"-2\"},{\"Status\":\"3\"}]";
+        Assert.False(StartScanProcess.ValidateMachines());
         Settings.Default.FoundMachines = JsonConvert.SerializeObject(new[]
         {
             new NewMachine { Status = "1", Manufacturer = "Acme", ModelID = 1, MAC_address = "00-00-00-00-01-01", IP_address = "127.0.0.5" },
