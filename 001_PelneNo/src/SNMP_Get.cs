@@ -12,8 +12,9 @@ namespace PelneNo
     {
         /// <summary>
         /// A machine that does not answer the model OID, or whose model text does not contain
-        /// Model_OID_value, is not of this collection, so nothing is saved. "automatic" adds an
-        /// entry to FoundMachines and "manual" updates the saved one.
+        /// Model_OID_value, is not of this collection, so nothing is saved. A machine that does not
+        /// answer it with SNMP v1 is read with v2c, as ARP_scan probes. "automatic" adds an entry
+        /// to FoundMachines and "manual" updates the saved one; nothing is saved once bw is cancelled.
         /// </summary>
         public static void SNMP_initial(string scan_type, string ip_address, string mac_address, OIDCollection collection, BackgroundWorker bw)
         {
@@ -24,6 +25,11 @@ namespace PelneNo
             try
             {
                 AsnType model = Get(target, parameters, collection.Model_OID);
+                if (model == null)
+                {
+                    parameters.Version = SnmpVersion.Ver2;
+                    model = Get(target, parameters, collection.Model_OID);
+                }
                 if (model == null || !model.ToString().Contains(collection.Model_OID_value))
                 {
                     return;
@@ -84,6 +90,10 @@ namespace PelneNo
                 string status = ARP_scan.checkExistingMachine(mac_address) ? "3" : complete ? "1" : "-2";
                 object[] describers = new object[] { status, collection.Manufacturer, collection.ID, collection.Model, collection.Color, mac_address, ip_address };
 
+                if (bw.CancellationPending)
+                {
+                    return;
+                }
                 if (scan_type == "automatic")
                 {
                     StartScanProcess.SaveToFoundMachines(describers, counters, bw);

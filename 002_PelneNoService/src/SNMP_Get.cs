@@ -11,7 +11,8 @@ namespace PelneNoService
     {
         /// <summary>
         /// Reads only when the MAC that the machine at ip_address answers equals mac_address, so a
-        /// printer that now stands at another machine's address is not read in its place.
+        /// printer that now stands at another machine's address is not read in its place. A machine
+        /// that does not answer the MAC with SNMP v1 is read with v2c.
         /// </summary>
         public static void SNMP_initial(Machine machine, string ip_address, string mac_address)
         {
@@ -21,7 +22,13 @@ namespace PelneNoService
 
             try
             {
-                OctetString mac = Get(target, parameters, machine.MAC_address_OID) as OctetString;
+                AsnType answer = Get(target, parameters, machine.MAC_address_OID);
+                if (answer == null)
+                {
+                    parameters.Version = SnmpVersion.Ver2;
+                    answer = Get(target, parameters, machine.MAC_address_OID);
+                }
+                OctetString mac = answer as OctetString;
                 if (mac == null || !string.Equals(BitConverter.ToString(mac.ToArray()), mac_address, StringComparison.OrdinalIgnoreCase))
                 {
                     return;

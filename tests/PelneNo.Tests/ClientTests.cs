@@ -96,6 +96,27 @@ public class ClientTests
     }
 
     [Fact]
+    public void CancelledSweepSavesNothingMore()
+    {
+        using (ManualResetEvent done = new ManualResetEvent(false))
+        {
+            BackgroundWorker worker = ServerProcess.StartWorker((s, e) => ARP_scan.Start_Scan("automatic", (BackgroundWorker)s), (s, e) => done.Set());
+            Assert.True(SpinWait.SpinUntil(() => Settings.Default.FoundMachinesCount > 0, 60000));
+
+            // As Page_LoadingAutoScan's Cancel: the previous scan's results come back, then the
+            // worker is cancelled.
+            string restored = JsonConvert.SerializeObject(new[] { new NewMachine { Status = "1", IP_address = "127.0.0.9" } });
+            Settings.Default.FoundMachines = restored;
+            Settings.Default.FoundMachinesCount = 1;
+            worker.CancelAsync();
+            Assert.True(done.WaitOne(120000));
+
+            Assert.Equal(restored, Settings.Default.FoundMachines);
+            Assert.Equal(1, Settings.Default.FoundMachinesCount);
+        }
+    }
+
+    [Fact]
     public void SweepGivesStatus3ToActiveMachine()
     {
         Settings.Default.ActiveMachines = "[{\"ID\":2,\"MAC_address\":\"0a-1b-2c-3d-4e-5f\"}]";
