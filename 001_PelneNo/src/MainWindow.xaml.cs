@@ -38,6 +38,7 @@ namespace PelneNo
 			InitializeComponent();
 			// Machines found in an earlier run are cleared at every start.
 			PelneNo.Properties.Settings.Default.FoundMachines = "";
+			PelneNo.Properties.Settings.Default.FoundMachinesCount = 0;
 			PelneNo.Properties.Settings.Default.DefaultGateway = GetDefaultGateway();
 			ConfigClass.nIcon = new System.Windows.Forms.NotifyIcon();
 			ConfigClass.nIcon.Icon = System.Drawing.SystemIcons.Application;

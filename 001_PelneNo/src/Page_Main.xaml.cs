@@ -17,13 +17,13 @@ namespace PelneNo
 
         /// <summary>
         /// Coming back from Page_MachineDetails with Finished set, the page stays loading while the
-        /// validated machines are added.
+        /// validated machines are added. Otherwise the overlay stays as the XAML has it.
         /// </summary>
         private void Page_Loaded(object sender, RoutedEventArgs e)
         {
-            loading.Visibility = (Visibility)Enum.Parse(typeof(Visibility), Properties.Settings.Default.LoadingVisibility);
             if (Properties.Settings.Default.Finished)
             {
+                loading.Visibility = (Visibility)Enum.Parse(typeof(Visibility), Properties.Settings.Default.LoadingVisibility);
                 MainWindow.ConfigClass.Finish = ServerProcess.StartWorker((s, args) => ServerProcess.AddMachines(), (s, args) =>
                 {
                     Properties.Settings.Default.Finished = false;

@@ -333,7 +333,7 @@ namespace PelneNo.Properties {
         
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute(@"")]
+        [global::System.Configuration.DefaultSettingValueAttribute(@"http://127.0.0.1:5080/register")]
         public string RegisterURL {
             get {
                 return ((string)(this["RegisterURL"]));
