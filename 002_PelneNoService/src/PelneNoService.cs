@@ -126,10 +126,9 @@ namespace PelneNoService
                                                 // Keeps a row only when its address is not the
                                                 // gateway itself, the printer's address is
                                                 // "Unknown", and the table MAC (uppercased, spaces
-                                                // turned into dashes) equals mac_address exactly, so
-                                                // mac_address must be uppercase and dash-separated
-                                                // to match.
-                                                if (dr[0].ToString() != address_long && ip_address == "Unknown" && dr[1].ToString().ToUpper().Replace(" ", "-") == mac_address)
+                                                // turned into dashes) equals mac_address uppercased,
+                                                // so mac_address must be dash-separated to match.
+                                                if (dr[0].ToString() != address_long && ip_address == "Unknown" && dr[1].ToString().ToUpper().Replace(" ", "-") == mac_address.ToUpper())
                                                 {
                                                     if (PingHost(dr[0].ToString()))
                                                     {
