@@ -60,8 +60,11 @@ namespace PelneNo
                     Parallel.ForEach(Enumerable.Range(1, 255), new ParallelOptions { MaxDegreeOfParallelism = Environment.ProcessorCount }, i =>
                         {
                             // Progress counts hosts started, before the ping, so it advances even
-                            // for silent addresses.
-                            Settings.Default.Progress += Settings.Default.ProgressStep;
+                            // for silent addresses. The lock keeps parallel steps from being lost.
+                            lock (Settings.Default)
+                            {
+                                Settings.Default.Progress += Settings.Default.ProgressStep;
+                            }
                             bw.ReportProgress(Convert.ToInt32(Settings.Default.Progress));
 
                             //If it is not a gateway IP, check for active connection

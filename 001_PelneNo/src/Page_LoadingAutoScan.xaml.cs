@@ -106,7 +106,10 @@ namespace PelneNo
             }
             catch
             {
-                // Do nothing
+                // A failed scan keeps the previous results and leads to Page_Error.
+                Properties.Settings.Default.FoundMachines = tempFound;
+                Properties.Settings.Default.FoundMachinesCount = tempFoundCount;
+                throw;
             }
         }
 
@@ -137,7 +140,7 @@ namespace PelneNo
                 for (DependencyObject obj = VisualTreeHelper.GetParent(this); obj != null && mainFrame == null; mainFrame = obj as Frame, obj = VisualTreeHelper.GetParent(obj));
                 if (mainFrame != null)
                 {
-                    mainFrame.Source = new Uri("Page_Main.xaml", UriKind.Relative);
+                    mainFrame.Source = new Uri(e.Error == null ? "Page_Main.xaml" : "Page_Error.xaml", UriKind.Relative);
                 }
             }
         }

@@ -3,6 +3,8 @@ using System;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.InteropServices;
+using System.Security.Cryptography;
+using System.Text;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -28,7 +30,8 @@ namespace PelneNo
         private void LogInBtn_Click(object sender, RoutedEventArgs e)
         {
             Settings.Default.Email = email_textbox.Text;
-            Settings.Default.Password = password_textbox.Password;
+            // Kept encrypted for this Windows user; ServerProcess.SilentLogin decrypts it.
+            Settings.Default.Password = Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(password_textbox.Password), null, DataProtectionScope.CurrentUser));
 
             bool validEmail = email_textbox.Text.IsValidEmailAddress();
             if (email_textbox.Text == "")

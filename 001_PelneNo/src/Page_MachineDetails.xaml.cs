@@ -4,6 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.ComponentModel;
+using System.Runtime.CompilerServices;
 using MessageBox = System.Windows.MessageBox;
 using System.Windows.Media;
 using Newtonsoft.Json;
@@ -365,6 +366,9 @@ namespace PelneNo
         /// </summary>
         private void SkipIteratorBtn_Click(object sender, RoutedEventArgs e)
         {
+            // Disabled until the page reloads, so a second click can't drop the entry that moves into its place.
+            SkipIteratorBtn.IsEnabled = false;
+
             MachineDataTemp _md = new MachineDataTemp();
             _md._object = "button";
             _md._objectName = "";
@@ -409,6 +413,9 @@ namespace PelneNo
         /// </summary>
         private void PreviousIteratorBtn_Click(object sender, RoutedEventArgs e)
         {
+            // Disabled until the page reloads, so a second click can't save this page into the entry before.
+            PreviousIteratorBtn.IsEnabled = false;
+
             MachineDataTemp _md = new MachineDataTemp();
             _md._object = "button";
             _md._objectName = "";
@@ -456,6 +463,9 @@ namespace PelneNo
         /// </summary>
         private void NextIteratorBtn_Click(object sender, RoutedEventArgs e)
         {
+            // Disabled until the page reloads, so a second click can't save this page into the entry after.
+            NextIteratorBtn.IsEnabled = false;
+
             MachineDataTemp _md = new MachineDataTemp();
             _md._object = "button";
             _md._objectName = "";
@@ -1258,7 +1268,9 @@ namespace PelneNo
         /// <summary>
         /// Runs on the worker thread and only touches settings and the MachineDataTemp snapshot,
         /// never controls. It rebuilds the saved list from the action described by the snapshot.
+        /// The page's workers run it one at a time, so each reads the list the one before saved.
         /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private void ManipulateMachines_DoWork(object sender, DoWorkEventArgs e)
         {
             try

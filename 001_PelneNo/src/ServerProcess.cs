@@ -1,9 +1,11 @@
 using Microsoft.Win32;
 using Newtonsoft.Json;
+using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Net;
+using System.Security.Cryptography;
 using System.Text;
 using PelneNo.Properties;
 
@@ -39,14 +41,15 @@ namespace PelneNo
         }
 
         /// <summary>
-        /// Signs in with the stored Email and Password. A known user's UUID goes to the registry
-        /// and the company's data to Settings; an unknown one sets UnknownUser and stores nothing.
+        /// Signs in with the stored Email and the Password that Page_Login encrypted. A known user's
+        /// UUID goes to the registry and the company's data to Settings; an unknown one sets
+        /// UnknownUser and stores nothing.
         /// </summary>
         public static bool SilentLogin()
         {
             try
             {
-                RecievedData data = Post<RecievedData>(Settings.Default.LoginURL, new UserDataJson { email_var = Settings.Default.Email, password_var = Settings.Default.Password });
+                RecievedData data = Post<RecievedData>(Settings.Default.LoginURL, new UserDataJson { email_var = Settings.Default.Email, password_var = Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String(Settings.Default.Password), null, DataProtectionScope.CurrentUser)) });
                 if (data.response == "success" && data.foundUser == 1)
                 {
                     using (RegistryKey key = Registry.CurrentUser.CreateSubKey(@"SOFTWARE\PelneNo"))
