@@ -366,7 +366,8 @@ namespace PelneNo
         /// </summary>
         private void SkipIteratorBtn_Click(object sender, RoutedEventArgs e)
         {
-            // Disabled until the page reloads, so a second click can't drop the entry that moves into its place.
+            // Disabled until the page reloads, so a second click can't drop the entry that moves into its
+            // place.
             SkipIteratorBtn.IsEnabled = false;
 
             MachineDataTemp _md = new MachineDataTemp();
@@ -413,7 +414,8 @@ namespace PelneNo
         /// </summary>
         private void PreviousIteratorBtn_Click(object sender, RoutedEventArgs e)
         {
-            // Disabled until the page reloads, so a second click can't save this page into the entry before.
+            // Disabled until the page reloads, so a second click can't save this page into the entry
+            // before.
             PreviousIteratorBtn.IsEnabled = false;
 
             MachineDataTemp _md = new MachineDataTemp();
@@ -463,7 +465,8 @@ namespace PelneNo
         /// </summary>
         private void NextIteratorBtn_Click(object sender, RoutedEventArgs e)
         {
-            // Disabled until the page reloads, so a second click can't save this page into the entry after.
+            // Disabled until the page reloads, so a second click can't save this page into the entry
+            // after.
             NextIteratorBtn.IsEnabled = false;
 
             MachineDataTemp _md = new MachineDataTemp();
