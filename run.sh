@@ -38,7 +38,7 @@ done
 if [ "$mode" = service ]; then
   # The UUID of alice@example.com, as the client stores it on sign-in.
   csharp -e 'Microsoft.Win32.Registry.CurrentUser.CreateSubKey(@"SOFTWARE\PelneNo").SetValue("UUID", "7d3f5b2a-1c4e-4f8a-9b6d-2e0a1c3b5d7f");'
-  mono-service --no-daemon -l:"$run/service.lock" 002_PelneNoService/src/bin/Debug/net48/PelneNoService.exe &
+  mono-service --no-daemon -l:"$run/service.lock" PelneNoService/bin/Debug/net48/PelneNoService.exe &
   pids="$pids $!"
   tail -f "$run/server.log" "$run/readings.log"
 else
