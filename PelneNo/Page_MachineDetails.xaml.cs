@@ -302,40 +302,40 @@ namespace PelneNo
 
             // The worker cannot touch the controls, so every value it needs is copied here on the
             // UI thread into a MachineDataTemp.
-            MachineDataTemp _md = new MachineDataTemp();
-            _md._object = "checkbox";
-            _md._objectName = activeCheckbox.Name;
+            MachineDataTemp machineData = new MachineDataTemp();
+            machineData._object = "checkbox";
+            machineData._objectName = activeCheckbox.Name;
 
             // The worker copies on true and clears on false. Each setBtnsState pass unchecks the
             // boxes again, because the change is already applied when the box is clicked.
             if (activeCheckbox.IsChecked.Value)
             {
-                _md._checkboxChecked = true;
+                machineData._checkboxChecked = true;
             }
             else
             {
-                _md._checkboxChecked = false;
+                machineData._checkboxChecked = false;
             }
 
-            _md._walker = Properties.Settings.Default.WalkerNumber;
-            _md._address = address_textbox.Text;
-            _md._town = town_textbox.Text;
+            machineData._walker = Properties.Settings.Default.WalkerNumber;
+            machineData._address = address_textbox.Text;
+            machineData._town = town_textbox.Text;
 
             // With no selection the country is stored as the empty string, which the completeness
             // checks treat as missing.
             if (country_combobox.SelectedIndex != -1)
             {
-                _md._country = country_combobox.Text;
+                machineData._country = country_combobox.Text;
             }
             else
             {
-                _md._country = "";
+                machineData._country = "";
             }
 
-            _md._microlocation = microlocation_textbox.Text;
+            machineData._microlocation = microlocation_textbox.Text;
             // This is the page's skipped value, loaded from the entry. When it is true, the worker
             // keeps only the entries before the walker.
-            _md._skipped = skipped;
+            machineData._skipped = skipped;
 
             try
             {
@@ -352,7 +352,7 @@ namespace PelneNo
                 MainWindow.ConfigClass.ManipulateMachines.DoWork += new System.ComponentModel.DoWorkEventHandler(ManipulateMachines_DoWork);
                 MainWindow.ConfigClass.ManipulateMachines.WorkerSupportsCancellation = true;
                 MainWindow.ConfigClass.ManipulateMachines.RunWorkerCompleted += new System.ComponentModel.RunWorkerCompletedEventHandler(ManipulateMachines_RunWorkerCompleted);
-                MainWindow.ConfigClass.ManipulateMachines.RunWorkerAsync(_md);
+                MainWindow.ConfigClass.ManipulateMachines.RunWorkerAsync(machineData);
             }
             catch
             {
@@ -370,28 +370,28 @@ namespace PelneNo
             // place.
             SkipIteratorBtn.IsEnabled = false;
 
-            MachineDataTemp _md = new MachineDataTemp();
-            _md._object = "button";
-            _md._objectName = "";
-            _md._checkboxChecked = false;
+            MachineDataTemp machineData = new MachineDataTemp();
+            machineData._object = "button";
+            machineData._objectName = "";
+            machineData._checkboxChecked = false;
 
-            _md._walker = Properties.Settings.Default.WalkerNumber;
-            _md._address = address_textbox.Text;
-            _md._town = town_textbox.Text;
+            machineData._walker = Properties.Settings.Default.WalkerNumber;
+            machineData._address = address_textbox.Text;
+            machineData._town = town_textbox.Text;
 
             if (country_combobox.SelectedIndex != -1)
             {
-                _md._country = country_combobox.Text;
+                machineData._country = country_combobox.Text;
             }
             else
             {
-                _md._country = "";
+                machineData._country = "";
             }
 
-            _md._microlocation = microlocation_textbox.Text;
+            machineData._microlocation = microlocation_textbox.Text;
             // Marks the current entry to be dropped by the worker. The remaining entries move down
             // one place.
-            _md._skipped = true;
+            machineData._skipped = true;
 
             try
             {
@@ -401,7 +401,7 @@ namespace PelneNo
                 MainWindow.ConfigClass.ManipulateMachines.DoWork += new System.ComponentModel.DoWorkEventHandler(ManipulateMachines_DoWork);
                 MainWindow.ConfigClass.ManipulateMachines.WorkerSupportsCancellation = true;
                 MainWindow.ConfigClass.ManipulateMachines.RunWorkerCompleted += new System.ComponentModel.RunWorkerCompletedEventHandler(ManipulateMachines_RunWorkerCompleted);
-                MainWindow.ConfigClass.ManipulateMachines.RunWorkerAsync(_md);
+                MainWindow.ConfigClass.ManipulateMachines.RunWorkerAsync(machineData);
             }
             catch
             {
@@ -418,26 +418,26 @@ namespace PelneNo
             // before.
             PreviousIteratorBtn.IsEnabled = false;
 
-            MachineDataTemp _md = new MachineDataTemp();
-            _md._object = "button";
-            _md._objectName = "";
-            _md._checkboxChecked = false;
+            MachineDataTemp machineData = new MachineDataTemp();
+            machineData._object = "button";
+            machineData._objectName = "";
+            machineData._checkboxChecked = false;
 
-            _md._walker = Properties.Settings.Default.WalkerNumber;
-            _md._address = address_textbox.Text;
-            _md._town = town_textbox.Text;
+            machineData._walker = Properties.Settings.Default.WalkerNumber;
+            machineData._address = address_textbox.Text;
+            machineData._town = town_textbox.Text;
 
             if (country_combobox.SelectedIndex != -1)
             {
-                _md._country = country_combobox.Text;
+                machineData._country = country_combobox.Text;
             }
             else
             {
-                _md._country = "";
+                machineData._country = "";
             }
 
-            _md._microlocation = microlocation_textbox.Text;
-            _md._skipped = skipped;
+            machineData._microlocation = microlocation_textbox.Text;
+            machineData._skipped = skipped;
 
             // _walker was captured above, before this decrement. The worker therefore saves the
             // page into the entry being left, while the reload shows the previous one. The button
@@ -452,7 +452,7 @@ namespace PelneNo
                 MainWindow.ConfigClass.ManipulateMachines.DoWork += new System.ComponentModel.DoWorkEventHandler(ManipulateMachines_DoWork);
                 MainWindow.ConfigClass.ManipulateMachines.WorkerSupportsCancellation = true;
                 MainWindow.ConfigClass.ManipulateMachines.RunWorkerCompleted += new System.ComponentModel.RunWorkerCompletedEventHandler(ManipulateMachines_RunWorkerCompleted);
-                MainWindow.ConfigClass.ManipulateMachines.RunWorkerAsync(_md);
+                MainWindow.ConfigClass.ManipulateMachines.RunWorkerAsync(machineData);
             }
             catch
             {
@@ -469,26 +469,26 @@ namespace PelneNo
             // after.
             NextIteratorBtn.IsEnabled = false;
 
-            MachineDataTemp _md = new MachineDataTemp();
-            _md._object = "button";
-            _md._objectName = "";
-            _md._checkboxChecked = false;
+            MachineDataTemp machineData = new MachineDataTemp();
+            machineData._object = "button";
+            machineData._objectName = "";
+            machineData._checkboxChecked = false;
 
-            _md._walker = Properties.Settings.Default.WalkerNumber;
-            _md._address = address_textbox.Text;
-            _md._town = town_textbox.Text;
+            machineData._walker = Properties.Settings.Default.WalkerNumber;
+            machineData._address = address_textbox.Text;
+            machineData._town = town_textbox.Text;
 
             if (country_combobox.SelectedIndex != -1)
             {
-                _md._country = country_combobox.Text;
+                machineData._country = country_combobox.Text;
             }
             else
             {
-                _md._country = "";
+                machineData._country = "";
             }
 
-            _md._microlocation = microlocation_textbox.Text;
-            _md._skipped = skipped;
+            machineData._microlocation = microlocation_textbox.Text;
+            machineData._skipped = skipped;
 
             // Same order as Previous: the page is saved into the entry at the old index, and the
             // reload shows the new one. Next is only enabled when WalkerNumber + 1 <
@@ -503,7 +503,7 @@ namespace PelneNo
                 MainWindow.ConfigClass.ManipulateMachines.DoWork += new System.ComponentModel.DoWorkEventHandler(ManipulateMachines_DoWork);
                 MainWindow.ConfigClass.ManipulateMachines.WorkerSupportsCancellation = true;
                 MainWindow.ConfigClass.ManipulateMachines.RunWorkerCompleted += new System.ComponentModel.RunWorkerCompletedEventHandler(ManipulateMachines_RunWorkerCompleted);
-                MainWindow.ConfigClass.ManipulateMachines.RunWorkerAsync(_md);
+                MainWindow.ConfigClass.ManipulateMachines.RunWorkerAsync(machineData);
             }
             catch
             {
@@ -516,26 +516,26 @@ namespace PelneNo
         /// </summary>
         private void FinishBtn_Click(object sender, RoutedEventArgs e)
         {
-            MachineDataTemp _md = new MachineDataTemp();
-            _md._object = "button";
-            _md._objectName = "";
-            _md._checkboxChecked = false;
+            MachineDataTemp machineData = new MachineDataTemp();
+            machineData._object = "button";
+            machineData._objectName = "";
+            machineData._checkboxChecked = false;
 
-            _md._walker = Properties.Settings.Default.WalkerNumber;
-            _md._address = address_textbox.Text;
-            _md._town = town_textbox.Text;
+            machineData._walker = Properties.Settings.Default.WalkerNumber;
+            machineData._address = address_textbox.Text;
+            machineData._town = town_textbox.Text;
 
             if (country_combobox.SelectedIndex != -1)
             {
-                _md._country = country_combobox.Text;
+                machineData._country = country_combobox.Text;
             }
             else
             {
-                _md._country = "";
+                machineData._country = "";
             }
 
-            _md._microlocation = microlocation_textbox.Text;
-            _md._skipped = skipped;
+            machineData._microlocation = microlocation_textbox.Text;
+            machineData._skipped = skipped;
 
             try
             {
@@ -546,7 +546,7 @@ namespace PelneNo
                 MainWindow.ConfigClass.ManipulateMachines.DoWork += new System.ComponentModel.DoWorkEventHandler(ManipulateMachines_DoWork);
                 MainWindow.ConfigClass.ManipulateMachines.WorkerSupportsCancellation = true;
                 MainWindow.ConfigClass.ManipulateMachines.RunWorkerCompleted += new System.ComponentModel.RunWorkerCompletedEventHandler(ManipulateMachines_RunWorkerCompleted);
-                MainWindow.ConfigClass.ManipulateMachines.RunWorkerAsync(_md);
+                MainWindow.ConfigClass.ManipulateMachines.RunWorkerAsync(machineData);
             }
             catch
             {
@@ -1288,7 +1288,7 @@ namespace PelneNo
 
                 // The argument is always the MachineDataTemp built by the handler that started
                 // this worker.
-                MachineDataTemp _pb = (MachineDataTemp)e.Argument;
+                MachineDataTemp machineData = (MachineDataTemp)e.Argument;
 
                 // Re-reads the list from settings rather than from the page's validatedMachines
                 // field, because earlier actions may have changed it since this page was built.
@@ -1298,12 +1298,12 @@ namespace PelneNo
 
                 for (int i = 0; i < validatedMachinesJSON.Count; i++)
                 {
-                    if (_pb._object == "button")
+                    if (machineData._object == "button")
                     {
                         // Skip drops the current entry from the list rather than flagging it.
                         // Example: entries [A, B, C] with walker 1 become [A, C]. WalkerNumber
                         // stays 1, so C is the entry shown after the reload.
-                        if (i == _pb._walker && !_pb._skipped)
+                        if (i == machineData._walker && !machineData._skipped)
                         {
                             ValidatedMachine machineConfiguration = new ValidatedMachine();
 
@@ -1322,10 +1322,10 @@ namespace PelneNo
                             // The button path takes all four location fields of the current entry
                             // from the page. Skipped is always false here, because this branch
                             // needs !_skipped.
-                            machineConfiguration.Address = _pb._address;
-                            machineConfiguration.Town = _pb._town;
-                            machineConfiguration.Country = _pb._country;
-                            machineConfiguration.Microlocation = _pb._microlocation;
+                            machineConfiguration.Address = machineData._address;
+                            machineConfiguration.Town = machineData._town;
+                            machineConfiguration.Country = machineData._country;
+                            machineConfiguration.Microlocation = machineData._microlocation;
                             machineConfiguration.CyanStatus = validatedMachinesJSON[i].CyanStatus;
                             machineConfiguration.MagentaStatus = validatedMachinesJSON[i].MagentaStatus;
                             machineConfiguration.YellowStatus = validatedMachinesJSON[i].YellowStatus;
@@ -1335,11 +1335,11 @@ namespace PelneNo
                             machineConfiguration.ScanStatus = validatedMachinesJSON[i].ScanStatus;
                             machineConfiguration.Community = validatedMachinesJSON[i].Community;
                             machineConfiguration.Port = validatedMachinesJSON[i].Port;
-                            machineConfiguration.Skipped = _pb._skipped;
+                            machineConfiguration.Skipped = machineData._skipped;
 
                             validatedMachines.Add(machineConfiguration);
                         }
-                        else if (i != _pb._walker)
+                        else if (i != machineData._walker)
                         {
                             validatedMachines.Add(validatedMachinesJSON[i]);
                         }
@@ -1350,7 +1350,7 @@ namespace PelneNo
                         // later one, which is what copying a value to later devices means. Entries
                         // before the walker are kept as they are. Entries from the walker on are
                         // rebuilt only while _skipped is false.
-                        if (i >= _pb._walker && !_pb._skipped)
+                        if (i >= machineData._walker && !machineData._skipped)
                         {
                             ValidatedMachine machineConfiguration = new ValidatedMachine();
 
@@ -1368,38 +1368,38 @@ namespace PelneNo
                             // page are not saved by a checkbox click. A checked box copies the
                             // page text. Example: town_checkbox at walker 1 of 4 writes the town
                             // into entries 1, 2 and 3.
-                            if (_pb._checkboxChecked)
+                            if (machineData._checkboxChecked)
                             {
-                                if (_pb._objectName == "address_checkbox")
+                                if (machineData._objectName == "address_checkbox")
                                 {
-                                    machineConfiguration.Address = _pb._address;
+                                    machineConfiguration.Address = machineData._address;
                                 }
                                 else
                                 {
                                     machineConfiguration.Address = validatedMachinesJSON[i].Address;
                                 }
 
-                                if (_pb._objectName == "town_checkbox")
+                                if (machineData._objectName == "town_checkbox")
                                 {
-                                    machineConfiguration.Town = _pb._town;
+                                    machineConfiguration.Town = machineData._town;
                                 }
                                 else
                                 {
                                     machineConfiguration.Town = validatedMachinesJSON[i].Town;
                                 }
 
-                                if (_pb._objectName == "country_checkbox")
+                                if (machineData._objectName == "country_checkbox")
                                 {
-                                    machineConfiguration.Country = _pb._country;
+                                    machineConfiguration.Country = machineData._country;
                                 }
                                 else
                                 {
                                     machineConfiguration.Country = validatedMachinesJSON[i].Country;
                                 }
 
-                                if (_pb._objectName == "microlocation_checkbox")
+                                if (machineData._objectName == "microlocation_checkbox")
                                 {
-                                    machineConfiguration.Microlocation = _pb._microlocation;
+                                    machineConfiguration.Microlocation = machineData._microlocation;
                                 }
                                 else
                                 {
@@ -1411,7 +1411,7 @@ namespace PelneNo
                                 // Unchecking empties the named field from the current entry
                                 // onward, including the current one, even though its text box
                                 // still shows the text.
-                                if (_pb._objectName == "address_checkbox")
+                                if (machineData._objectName == "address_checkbox")
                                 {
                                     machineConfiguration.Address = "";
                                 }
@@ -1420,7 +1420,7 @@ namespace PelneNo
                                     machineConfiguration.Address = validatedMachinesJSON[i].Address;
                                 }
 
-                                if (_pb._objectName == "town_checkbox")
+                                if (machineData._objectName == "town_checkbox")
                                 {
                                     machineConfiguration.Town = "";
                                 }
@@ -1429,7 +1429,7 @@ namespace PelneNo
                                     machineConfiguration.Town = validatedMachinesJSON[i].Town;
                                 }
 
-                                if (_pb._objectName == "country_checkbox")
+                                if (machineData._objectName == "country_checkbox")
                                 {
                                     machineConfiguration.Country = "";
                                 }
@@ -1438,7 +1438,7 @@ namespace PelneNo
                                     machineConfiguration.Country = validatedMachinesJSON[i].Country;
                                 }
 
-                                if (_pb._objectName == "microlocation_checkbox")
+                                if (machineData._objectName == "microlocation_checkbox")
                                 {
                                     machineConfiguration.Microlocation = "";
                                 }
@@ -1457,11 +1457,11 @@ namespace PelneNo
                             machineConfiguration.ScanStatus = validatedMachinesJSON[i].ScanStatus;
                             machineConfiguration.Community = validatedMachinesJSON[i].Community;
                             machineConfiguration.Port = validatedMachinesJSON[i].Port;
-                            machineConfiguration.Skipped = _pb._skipped;
+                            machineConfiguration.Skipped = machineData._skipped;
 
                             validatedMachines.Add(machineConfiguration);
                         }
-                        else if (i < _pb._walker)
+                        else if (i < machineData._walker)
                         {
                             validatedMachines.Add(validatedMachinesJSON[i]);
                         }
