@@ -13,16 +13,16 @@ namespace PelneNoService
             for (int i = 0; i < machines.Count; i++)
             {
                 bool gatewayIP = ARP_scan.checkGatewayIP(machines[i].IP_address);
-                bool gatewayMAC = ARP_scan.ValidateMAC(machines[i].MAC_address);
+                bool validMAC = ARP_scan.ValidateMAC(machines[i].MAC_address);
                 // SNMP is used only when checkGatewayIP returns false and the MAC is valid. A
                 // valid MAC with checkGatewayIP true goes to the ARP scan with "Unknown" as the
                 // IP, and an invalid MAC skips the machine entirely.
-                if (!gatewayIP && gatewayMAC)
+                if (!gatewayIP && validMAC)
                 {
                     SNMP_Get.SNMP_initial(machines[i], machines[i].IP_address, machines[i].MAC_address);
                 }
 
-                else if (gatewayMAC)
+                else if (validMAC)
                 {
                     ARP_scan.Start_Scan(machines[i], "Unknown", machines[i].MAC_address);
                 }
@@ -38,14 +38,14 @@ namespace PelneNoService
         {
             // Read remaining data into machine variables
             ReadingMachine result = new ReadingMachine();
-            int m = 0;
+            int id = 0;
             // A value that fails to parse leaves 0, so "12" becomes 12 but "abc" becomes 0.
             // Because describers is dynamic, the call binds at runtime and needs a string here.
-            int.TryParse(describers[0], out m);
-            result.ID = m;
-            int p = 0;
-            int.TryParse(describers[1], out p);
-            result.Rented_by_partner = p;
+            int.TryParse(describers[0], out id);
+            result.ID = id;
+            int partner = 0;
+            int.TryParse(describers[1], out partner);
+            result.Rented_by_partner = partner;
             result.Manufacturer = describers[2];
             result.Model = describers[3];
             result.Serial_number = describers[4];
