@@ -51,7 +51,7 @@ namespace PelneNo
                 string subnet_string = gateway_array[0].Substring(0, gateway_string_thirddot + 1);
 
                 //Assign 100% progress to 255 tasks
-                Settings.Default.ProgressStep = (double)(100.0 / 255.0);
+                Settings.Default.ProgressStep = 100.0 / 255.0;
 
                 // An exception in any iteration ends the whole sweep and is discarded here.
                 try
@@ -197,14 +197,12 @@ namespace PelneNo
         public static bool checkExistingMachine(string mac_address)
         {
             bool result = false;
-            IList<NewMachine> ActiveMachines = new List<NewMachine>();
-
             if (Settings.Default.ActiveMachines != "")
             {
                 IList<Machine> ActiveMachines_Loop = JsonConvert.DeserializeObject<IList<Machine>>(Settings.Default.ActiveMachines);
                 for (int i = 0; i < ActiveMachines_Loop.Count; i++)
                 {
-                    if (JsonConvert.DeserializeObject<Machine>(JsonConvert.SerializeObject(ActiveMachines_Loop[i])).MAC_address.ToUpper() == mac_address)
+                    if (ActiveMachines_Loop[i].MAC_address.ToUpper() == mac_address)
                     {
                         result = true;
                         break;

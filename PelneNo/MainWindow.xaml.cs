@@ -59,8 +59,7 @@ namespace PelneNo
 							var r = new System.Text.RegularExpressions.Regex(@"\d{1,3}\.\d{1,3}\.\d{1,3}\.\d{1,3}");
 							if (r.Match(g.Address.ToString()).Success)
 							{
-								var str = g.Address.ToString();
-								ips.Add(str);
+								ips.Add(g.Address.ToString());
 							}
 						}
 						foreach (var ip in n.GetIPProperties().UnicastAddresses)
@@ -68,8 +67,7 @@ namespace PelneNo
 							var r = new System.Text.RegularExpressions.Regex(@"\d{1,3}\.\d{1,3}\.\d{1,3}\.\d{1,3}");
 							if (r.Match(ip.Address.ToString()).Success)
 							{
-								var str = ip.Address.ToString();
-								ips.Add(str);
+								ips.Add(ip.Address.ToString());
 							}
 						}
 					}

@@ -16,9 +16,8 @@ namespace PelneNo
     {
         static bool CheckInternetConnection()
         {
-            int myStr;
-            bool myBool = NativeMethods.InternetGetConnectedState(out myStr, 0);
-            return myBool;
+            int desc;
+            return NativeMethods.InternetGetConnectedState(out desc, 0);
         }
 
         public Page_Login()

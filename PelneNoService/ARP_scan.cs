@@ -87,10 +87,9 @@ namespace PelneNoService
                             {
                                 try
                                 {
-                                    string address_long = address;
-                                    int index1 = address_long.IndexOf(".");
-                                    int index2 = address_long.IndexOf(".", index1 + 1);
-                                    string address_sub = address_long.Substring(0, index2);
+                                    int first_dot = address.IndexOf(".");
+                                    int second_dot = address.IndexOf(".", first_dot + 1);
+                                    string address_sub = address.Substring(0, second_dot);
 
                                     // Only entry lines carry a type of "dynamic" or "static";
                                     // interface headers and column titles are skipped.
@@ -128,7 +127,7 @@ namespace PelneNoService
                                                 // "Unknown", and the table MAC (uppercased, spaces
                                                 // turned into dashes) equals mac_address uppercased,
                                                 // so mac_address must be dash-separated to match.
-                                                if (dr[0].ToString() != address_long && ip_address == "Unknown" && dr[1].ToString().ToUpper().Replace(" ", "-") == mac_address.ToUpper())
+                                                if (dr[0].ToString() != address && ip_address == "Unknown" && dr[1].ToString().ToUpper().Replace(" ", "-") == mac_address.ToUpper())
                                                 {
                                                     if (PingHost(dr[0].ToString()))
                                                     {
@@ -212,9 +211,7 @@ namespace PelneNoService
 
                 foreach (string address in local_ip_addresses)
                 {
-                    string address_long = address;
-
-                    if (ip_address == address_long)
+                    if (ip_address == address)
                     {
                         return true;
                     }
