@@ -366,8 +366,8 @@ namespace PelneNo
         /// </summary>
         private void SkipIteratorBtn_Click(object sender, RoutedEventArgs e)
         {
-            // Disabled until the page reloads, so a second click can't drop the entry that moves into its
-            // place.
+            // Disabled until the page reloads, so a second click can't drop the entry that moves
+            // into its place.
             SkipIteratorBtn.IsEnabled = false;
 
             MachineDataTemp machineData = new MachineDataTemp();
