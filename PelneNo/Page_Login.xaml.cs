@@ -3,8 +3,6 @@ using System;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.InteropServices;
-using System.Security.Cryptography;
-using System.Text;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -29,8 +27,7 @@ namespace PelneNo
         private void LogInBtn_Click(object sender, RoutedEventArgs e)
         {
             Settings.Default.Email = email_textbox.Text;
-            // Kept encrypted for this Windows user; ServerProcess.SilentLogin decrypts it.
-            Settings.Default.Password = Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(password_textbox.Password), null, DataProtectionScope.CurrentUser));
+            ServerProcess.StorePassword(password_textbox.Password);
 
             bool validEmail = email_textbox.Text.IsValidEmailAddress();
             if (email_textbox.Text == "")

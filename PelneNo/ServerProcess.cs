@@ -41,8 +41,16 @@ namespace PelneNo
         }
 
         /// <summary>
-        /// Signs in with the stored Email and the Password that Page_Login encrypted. A known user's
-        /// UUID goes to the registry and the company's data to Settings; an unknown one sets
+        /// Keeps the password encrypted for this Windows user, as SilentLogin reads it.
+        /// </summary>
+        public static void StorePassword(string password)
+        {
+            Settings.Default.Password = Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(password), null, DataProtectionScope.CurrentUser));
+        }
+
+        /// <summary>
+        /// Signs in with the stored Email and the Password that StorePassword encrypted. A known
+        /// user's UUID goes to the registry and the company's data to Settings; an unknown one sets
         /// UnknownUser and stores nothing.
         /// </summary>
         public static bool SilentLogin()

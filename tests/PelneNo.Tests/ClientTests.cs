@@ -4,8 +4,6 @@ using System.Collections.Specialized;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
-using System.Security.Cryptography;
-using System.Text;
 using System.Threading;
 using Microsoft.Win32;
 using Newtonsoft.Json;
@@ -68,18 +66,10 @@ public class ClientTests
         RunWorker((s, e) => ARP_scan.Start_Scan("automatic", (BackgroundWorker)s));
     }
 
-    /// <summary>
-    /// The password as Page_Login stores it.
-    /// </summary>
-    static string Stored(string password)
-    {
-        return Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(password), null, DataProtectionScope.CurrentUser));
-    }
-
     static void SignIn(string email, string password)
     {
         Settings.Default.Email = email;
-        Settings.Default.Password = Stored(password);
+        ServerProcess.StorePassword(password);
         Assert.True(ServerProcess.GetSettings());
         Assert.True(ServerProcess.SilentLogin());
     }
@@ -193,7 +183,7 @@ public class ClientTests
     {
         Registry.CurrentUser.DeleteSubKeyTree(@"SOFTWARE\PelneNo", false);
         Settings.Default.Email = "alice@example.com";
-        Settings.Default.Password = Stored("bob-pass");
+        ServerProcess.StorePassword("bob-pass");
 
         Assert.True(ServerProcess.GetSettings());
         Assert.False(ServerProcess.SilentLogin());
